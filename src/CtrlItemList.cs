@@ -12,6 +12,8 @@ using System.Collections.Generic;
 
 namespace Tallatix.QuickBooks.Lists
 {
+	using QuickBooks = global::QuickBooks;
+
 	/// <summary>
 	/// Item list control.
 	/// </summary>
@@ -111,6 +113,33 @@ namespace Tallatix.QuickBooks.Lists
 			new string[] { "ItemSalesPriceWS", Convert.ToString(Resource1.rstrSalesPriceWSColumnHeader, CultureInfo.InvariantCulture) },
 			new string[] { "QuickBooksEarliestModificationTime", Convert.ToString(Resource1.rstrQBEarliestModificationTimeColumnHeader, CultureInfo.InvariantCulture) }
 		};
+
+		/// <summary>
+		/// Creates the control, joins it to the host's open company and handles its own events.
+		/// </summary>
+		public CtrlItemList()
+		{
+			InitializeComponent();
+			QBApplication = new QuickBooks.ApplicationClass();
+			QBCompanyFile = QBApplication.CompanyFile;
+			QBLists = QBCompanyFile.Lists;
+			QBItems = QBLists.Items;
+			QBCommand = QBApplication.Commands;
+			QBPref = new PreferencesClass();
+			QBLists.ListElementAdded += QBLists_ListElementAdded;
+			QBLists.ListElementChanged += QBLists_ListElementChanged;
+			QBLists.ListElementDeleted += QBLists_ListElementDeleted;
+			QBLists.MultiListElementDeleted += QBLists_MultiListElementDeleted;
+			QBLists.MultiListElementActiveInactiveStarted += QBLists_MultiListElementActiveInactiveStarted;
+			QBLists.MultiListElementActiveInactiveCompleted += QBLists_MultiListElementActiveInactiveCompleted;
+			QBLists.ColumnsChanged += QBLists_ColumnsChanged;
+			QBLists.SetDefaultWidth += QBLists_SetDefaultWidth;
+			QBCommandEvent += HandleQBCommandEvent;
+			DataFileRecordEvent += HandleDataFileRecordEvent;
+			UpdateEvent += HandleUpdateEvent;
+			RowSelectionChangedEvent += HandleRowSelectionChangedEvent;
+			MultiRowSelectionChangedEvent += HandleMultiRowSelectionChangedEvent;
+		}
 
 		#region "QuickBooks Event Handlers"
 
