@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using QBPreferencesLib;
 using QuickBooks;
@@ -17,16 +18,20 @@ public class ItemListTests : IDisposable
 {
 	readonly Form form = new Form { Width = 900, Height = 300 };
 	readonly PreferencesClass pref;
+	readonly TextWriter console = Console.Out;
+	readonly StringWriter host = new StringWriter();
 
 	public ItemListTests()
 	{
 		CompanyFile.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "company.xml"));
 		pref = new PreferencesClass();
+		Console.SetOut(host);
 	}
 
 	public void Dispose()
 	{
 		form.Dispose();
+		Console.SetOut(console);
 	}
 
 	CtrlItemList Show(Action<CtrlItemList> setUp = null)
@@ -47,6 +52,11 @@ public class ItemListTests : IDisposable
 	static string[] Selected(CtrlItemList list)
 	{
 		return list.TableControl.SelectedRows.Cast<DataGridViewRow>().Select(row => Convert.ToString(row.Cells["ItemName"].Value)).OrderBy(name => name).ToArray();
+	}
+
+	static void Click(CtrlItemList list, string handler, string column, int row)
+	{
+		typeof(DataGridView).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list.TableControl, new object[] { new DataGridViewCellMouseEventArgs(list.TableControl.Columns[column].Index, row, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
 	}
 
 	[Fact]
@@ -80,5 +90,50 @@ public class ItemListTests : IDisposable
 #pragma warning disable 0618
 		Assert.Equal(new XmlClass().get_ItemXMLRecord(5), list.XmlDetailsData);
 #pragma warning restore 0618
+	}
+
+	[Fact]
+	public void SelectingRowsStoresTheRecordAndRefreshesTheDetails()
+	{
+		CtrlItemList list = Show();
+		MultiSelectionEventArgs selection = null;
+		list.MultiRowSelectionChangedEvent += (sender, e) => selection = e;
+
+		list.TableControl.CurrentCell = list.TableControl.Rows[3].Cells["ItemName"];
+
+		Assert.Equal((5 << 16).ToString(), pref.get_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber"));
+		Assert.Contains("<ItemName>Nuts</ItemName>", list.XmlDetailsData);
+		Assert.Equal(5, list.RecordNumber);
+		Assert.Contains("CallJSUpdate(13)", host.ToString());
+
+		list.TableControl.Rows[0].Selected = true;
+
+		Assert.Equal(new[] { 2, 5 }, selection.SelectedRecordNumbers.OrderBy(record => record));
+		Assert.Equal(new[] { (2 << 16).ToString(), (5 << 16).ToString() }, selection.SelectedRecNumbers.OrderBy(record => record.Length));
+		Assert.Equal(5, list.SelectedRecordNumber);
+	}
+
+	[Fact]
+	public void HeaderClicksSortTheRowsAndAreRemembered()
+	{
+		CtrlItemList list = Show();
+		list.TableControl.CurrentCell = list.TableControl.Rows[1].Cells["ItemName"];
+
+		Click(list, "OnColumnHeaderMouseClick", "ItemNumber", -1);
+
+		Assert.Equal(new[] { "B-9", "B-10", "B-11", "N-5", "O-3", "W-2" }, Column(list, "ItemNumber"));
+		Assert.Equal("ItemNumber", pref.get_DataFileRecord("XML:items", 2, "SortCol"));
+		Assert.Equal("ASC", pref.get_DataFileRecord("XML:items", 2, "SortOrder"));
+		Assert.Equal(new[] { "Bolts:Carriage" }, Selected(list));
+
+		Click(list, "OnColumnHeaderMouseClick", "ItemNumber", -1);
+
+		Assert.Equal("DESC", pref.get_DataFileRecord("XML:items", 2, "SortOrder"));
+		Assert.Equal("W-2", Column(Show(), "ItemNumber")[0]);
+
+		Click(list, "OnColumnHeaderMouseClick", "ItemSalesPrice", -1);
+
+		Assert.Equal(new[] { "0.80", "1.75", "2.20", "6.25", "9.50", "10.00" }, Column(list, "ItemSalesPrice"));
+		Assert.Equal(new[] { "Bolts:Carriage" }, Selected(list));
 	}
 }
