@@ -136,4 +136,36 @@ public class ItemListTests : IDisposable
 		Assert.Equal(new[] { "0.80", "1.75", "2.20", "6.25", "9.50", "10.00" }, Column(list, "ItemSalesPrice"));
 		Assert.Equal(new[] { "Bolts:Carriage" }, Selected(list));
 	}
+
+	[Fact]
+	public void GridClicksSendTheItemCommands()
+	{
+		pref.set_DataFileRecord("XML:items", 2, "ListViewSelection", "SHOW_ALL");
+		CtrlItemList list = Show();
+		Items items = new ApplicationClass().CompanyFile.Lists.Items;
+		int rebuilds = 0;
+		list.TableControl.DataSourceChanged += (sender, e) => rebuilds++;
+		list.TableControl.CurrentCell = list.TableControl.Rows[1].Cells["ItemName"];
+
+		Click(list, "OnCellMouseClick", "IsHidden", 1);
+
+		Assert.Contains("Execute(qbw:item_forms?&action=CHANGE_ACTIVE_STATUS&RecNum=" + (2 << 16) + ")", host.ToString());
+		Assert.True(items.Find(2 << 16).Hidden);
+		Assert.Equal(1, rebuilds);
+		Assert.Equal(12, ((System.Drawing.Image)list.TableControl.Rows[1].Cells["IsHidden"].Value).Width);
+
+		list.TableControl.CurrentCell = list.TableControl.Rows[0].Cells["ItemName"];
+		list.TableControl.Rows[1].Selected = true;
+		Click(list, "OnCellMouseClick", "IsHidden", 0);
+
+		Assert.False(items.Find(4 << 16).Hidden || items.Find(2 << 16).Hidden);
+		Assert.Equal(2, rebuilds);
+		Assert.False(list.TableControl.Columns["IsHidden"].Visible);
+
+		Click(list, "OnCellMouseClick", "ItemName", 4);
+		Click(list, "OnCellMouseDoubleClick", "ItemNumber", 5);
+
+		Assert.Contains("Execute(qbw:item_forms?action=EDIT_NAME&RecNum=" + (5 << 16) + ")", host.ToString());
+		Assert.Contains("Execute(qbw:open_notepad?&RecNum=" + (6 << 16) + ")", host.ToString());
+	}
 }
