@@ -168,4 +168,43 @@ public class ItemListTests : IDisposable
 		Assert.Contains("Execute(qbw:item_forms?action=EDIT_NAME&RecNum=" + (5 << 16) + ")", host.ToString());
 		Assert.Contains("Execute(qbw:open_notepad?&RecNum=" + (6 << 16) + ")", host.ToString());
 	}
+
+	[Fact]
+	public void FollowsTheHostsChangesToTheItems()
+	{
+		pref.set_DataFileRecord("XML:items", 2, "ListViewSelection", "SHOW_ALL");
+		form.Height = 120;
+		CtrlItemList list = Show();
+		Lists lists = new ApplicationClass().CompanyFile.Lists;
+		list.TableControl.CurrentCell = list.TableControl.Rows[4].Cells["ItemName"];
+		list.TableControl.TopRowNumber = 2;
+
+		lists.ChangeItem(5, "ItemName", "Hex nuts");
+
+		Assert.Equal(new[] { "Hex nuts" }, Selected(list));
+		Assert.Equal(2, list.TableControl.TopRowNumber);
+
+		lists.AddItem(new System.Xml.Linq.XElement("Item", new System.Xml.Linq.XElement("ItemName", "Clips"), new System.Xml.Linq.XElement("ItemNumber", "C-1")));
+
+		Assert.Contains("Clips", Column(list, "ItemName"));
+		Assert.Equal(new[] { "Anchors" }, Selected(list));
+		Assert.Contains("CallJSUpdate(13)", host.ToString());
+
+		lists.DeleteItems(4, 1);
+
+		Assert.Equal(new[] { "Bolts", "Bolts:Carriage", "Brackets", "Clips", "Hex nuts", "O'Rings" }, Column(list, "ItemName"));
+		Assert.False(list.TableControl.Columns["IsHidden"].Visible);
+	}
+
+	[Fact]
+	public void DropsChangedItemsThatLeaveTheFilteredActiveView()
+	{
+		CtrlItemList list = Show(control => control.Filter = "B");
+		Lists lists = new ApplicationClass().CompanyFile.Lists;
+
+		lists.ChangeItem(2, "ItemName", "Hex bolts");
+		lists.ChangeItem(7, "IsHidden", "true");
+
+		Assert.Equal(new[] { "Bolts:Carriage" }, Column(list, "ItemName"));
+	}
 }
