@@ -207,4 +207,35 @@ public class ItemListTests : IDisposable
 
 		Assert.Equal(new[] { "Bolts:Carriage" }, Column(list, "ItemName"));
 	}
+
+	[Fact]
+	public void ColumnsFollowTheHostsListAndKeepTheUsersWidths()
+	{
+		pref.ItemNumbersEnabled = false;
+		CtrlItemList list = Show();
+		Lists lists = new ApplicationClass().CompanyFile.Lists;
+		DataGridViewColumnCollection columns = list.TableControl.Columns;
+
+		Assert.Equal(new[] { "IsHidden", "ItemName", "ItemNumber", "ItemType", "SalesDescription", "ItemSalesPrice", "QuantityOnHand", "CustomFinish" }, columns.Cast<DataGridViewColumn>().Select(column => column.Name));
+		Assert.Equal(200, columns["SalesDescription"].Width);
+		Assert.Equal(DataGridViewTriState.False, columns["QuantityOnHand"].Resizable);
+		Assert.Equal(DataGridViewAutoSizeColumnMode.Fill, columns["CustomFinish"].AutoSizeMode);
+
+		columns["ItemType"].Width = 130;
+
+		Assert.Equal("0,160|1,80|2,130|4,200|5,80|11,80|", lists.Items.ColumnsList);
+		Assert.Equal(130, Show().TableControl.Columns["ItemType"].Width);
+
+		lists.SetColumns("0,160|1,80|2,100|16,90|");
+
+		Assert.Equal(new[] { "IsHidden", "ItemName", "ItemNumber", "ItemType", "PurchasingNetPrice", "CustomFinish" }, columns.Cast<DataGridViewColumn>().Select(column => column.Name));
+		Assert.Equal(130, columns["ItemType"].Width);
+		Assert.Equal(90, columns["PurchasingNetPrice"].Width);
+		Assert.False(columns["ItemNumber"].Visible);
+
+		lists.AskDefaultWidth();
+
+		Assert.Equal(100, columns["ItemType"].Width);
+		Assert.Equal("0,160|1,80|2,100|16,100|", lists.Items.ColumnsList);
+	}
 }
