@@ -361,6 +361,9 @@ namespace Tallatix.QuickBooks.Lists
 					column.Name = "Number";
 					column.DataPropertyName = "ItemNumberWS";
 				});
+				// The grid takes the new bindings when it is bound again.
+				Quietly(() => TableControl.DataSource = null);
+				BindData();
 			}
 		}
 

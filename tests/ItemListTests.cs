@@ -238,4 +238,41 @@ public class ItemListTests : IDisposable
 		Assert.Equal(100, columns["ItemType"].Width);
 		Assert.Equal("0,160|1,80|2,100|16,100|", lists.Items.ColumnsList);
 	}
+
+	[Fact]
+	public void FiltersAndSearchesTheItems()
+	{
+		CtrlItemList clicked = Show(control =>
+		{
+			control.FilterClicked = true;
+			control.SelectedRecordNumber = 5;
+		});
+
+		Assert.False(clicked.FilterClicked);
+		Assert.Equal((5 << 16).ToString(), pref.get_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber"));
+		Assert.Equal(new[] { "Bolts", "Bolts:Carriage", "Brackets" }, Column(Show(control => control.Filter = "b"), "ItemName"));
+		Assert.Equal(new[] { "Bolts", "Bolts:Carriage", "Brackets" }, Column(Show(control => control.Filter = "B*"), "ItemName"));
+		Assert.Equal(new[] { "Bolts", "Bolts:Carriage" }, Column(Show(control => control.SearchString = "bolt"), "ItemName"));
+		Assert.Equal(new[] { "Brackets", "Nuts" }, Column(Show(control =>
+		{
+			control.SearchString = "bolt";
+			control.SearchCriteria = "SalesDescription";
+		}), "ItemName"));
+		Assert.Equal(new[] { "O'Rings" }, Column(Show(control => control.SearchString = "o'r"), "ItemName"));
+	}
+
+	[Fact]
+	public void ShowsSubItemsRightUnderTheirParents()
+	{
+		pref.set_DataFileRecord("XML:items", 2, "SortCol", "ItemName");
+		pref.set_DataFileRecord("XML:items", 2, "SortOrder", "DESC");
+		CtrlItemList list = Show(control => control.IsItemViewHierarchical = true);
+
+		Assert.Equal(new[] { "Washers", "O'Rings", "Nuts", "Brackets", "Bolts", "    Carriage" }, Column(list, "ItemName"));
+		Assert.Equal("    B-9", Column(list, "Number")[5]);
+
+		pref.ItemNumbersEnabled = false;
+
+		Assert.False(Show(control => control.IsItemViewHierarchical = true).TableControl.Columns["Number"].Visible);
+	}
 }
