@@ -641,7 +641,7 @@ namespace Tallatix.QuickBooks.Lists
 				// stored one wins.
 				if (RecNumber1 == null)
 				{
-					QBPref.set_DataFileRecord("XML:items", 1, obj.KeyName.ToString(), GetFullRecordNumber("items", SelectedRecordNumber));
+					QBPref.set_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber", GetFullRecordNumber("items", SelectedRecordNumber));
 				}
 				else
 				{

@@ -135,6 +135,11 @@ public class ItemListTests : IDisposable
 
 		Assert.Equal(new[] { "0.80", "1.75", "2.20", "6.25", "9.50", "10.00" }, Column(list, "ItemSalesPrice"));
 		Assert.Equal(new[] { "Bolts:Carriage" }, Selected(list));
+
+		pref.set_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber", null);
+		Click(list, "OnColumnHeaderMouseClick", "ItemName", -1);
+
+		Assert.Equal((3 << 16).ToString(), pref.get_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber"));
 	}
 
 	[Fact]
