@@ -836,6 +836,8 @@ namespace Tallatix.QuickBooks.Lists
 
 					// clear the List for any subsequent use.
 					UnderProcessRecordNumList.Clear();
+					// The cached XML still holds the deleted items, so the next re-sort fetches it anew.
+					xmlDataBackup = null;
 					// Done after removal, since deleting the last hidden item can change whether
 					// the column is shown.
 					UpdateHiddenColumn();

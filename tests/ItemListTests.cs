@@ -199,6 +199,10 @@ public class ItemListTests : IDisposable
 
 		Assert.Equal(new[] { "Bolts", "Bolts:Carriage", "Brackets", "Clips", "Hex nuts", "O'Rings" }, Column(list, "ItemName"));
 		Assert.False(list.TableControl.Columns["IsHidden"].Visible);
+
+		Click(list, "OnColumnHeaderMouseClick", "ItemName", -1);
+
+		Assert.Equal(new[] { "O'Rings", "Hex nuts", "Clips", "Brackets", "Bolts:Carriage", "Bolts" }, Column(list, "ItemName"));
 	}
 
 	[Fact]
