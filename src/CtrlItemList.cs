@@ -600,8 +600,7 @@ namespace Tallatix.QuickBooks.Lists
 		{
 			try
 			{
-				var actionType = obj.ActionType;
-				switch (actionType)
+				switch (obj.ActionType)
 				{
 					case DfrAction.DfrGet:
 						// The stored value is the full record form, and callers get only the
