@@ -635,16 +635,16 @@ namespace Tallatix.QuickBooks.Lists
 						break;
 				}
 				// Get Primary Row Number
-				string RecNumber1 = QBPref.get_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber");
+				string StoredRecNumber = QBPref.get_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber");
 				// When no selection is stored yet, the current selection is written. Otherwise the
 				// stored one wins.
-				if (RecNumber1 == null)
+				if (StoredRecNumber == null)
 				{
 					QBPref.set_DataFileRecord("XML:items", 1, "DetailCenterRecordNumber", GetFullRecordNumber("items", SelectedRecordNumber));
 				}
 				else
 				{
-					SelectedRecordNumber = ExtractRecordNumber(RecNumber1);
+					SelectedRecordNumber = ExtractRecordNumber(StoredRecNumber);
 				}
 			}
 			catch (NullReferenceException)
